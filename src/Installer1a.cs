@@ -185,11 +185,11 @@ namespace RPCMSI
             }
             if (stateSaver.Contains(CustomParameters.Keys.LOCAL_PROXY_PASSWORD))
             {
-                stateSaver[CustomParameters.Keys.LOCAL_PROXY_PASSWORD] = customParameters.Local_proxy_password;
+                stateSaver[CustomParameters.Keys.LOCAL_PROXY_PASSWORD] = RPCRegitryAPIs.AesHostKeyEncrypt(customParameters.Local_proxy_password);
             }
             else
             {
-                stateSaver.Add(CustomParameters.Keys.LOCAL_PROXY_PASSWORD, customParameters.Local_proxy_password);
+                stateSaver.Add(CustomParameters.Keys.LOCAL_PROXY_PASSWORD, RPCRegitryAPIs.AesHostKeyEncrypt(customParameters.Local_proxy_password));
             }
             if (stateSaver.Contains(CustomParameters.Keys.LOCK_ON_SESSION_END))
             {

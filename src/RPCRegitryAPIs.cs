@@ -89,7 +89,7 @@ namespace RPCMSI
                         }
                     }
 
-                    hostkey = Encoding.ASCII.GetString(decryptedB, 0, decryptedB.Length).TrimEnd('\0');
+                    hostkey = Encoding.UTF8.GetString(decryptedB, 0, decryptedB.Length).TrimEnd('\0');
                 }
                 catch (Exception ex)
                 {

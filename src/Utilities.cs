@@ -136,7 +136,7 @@ namespace RPCMSI
                     byte[] bytes = Convert.FromBase64String(encodeToDecode);
 
                     encodedString = Encoding.UTF8.GetString(bytes);
-                    if (encodedString == string.Empty || encodedString.Contains("\uEBB5") || encodedString.Contains("\uFFFD"))
+                    if (encodedString == string.Empty || encodedString.Contains("\uEBB5") || encodedString.Contains("\uFFFD") || encodedString.Any(char.IsControl))
                     {
                         encodedString = System.Web.HttpUtility.UrlDecode(machineName);
                     }

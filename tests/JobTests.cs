@@ -26,7 +26,7 @@ namespace RPCMSI.Tests
         public void InstallRecordsEveryParameterAndWritesAppIdDat()
         {
             Hashtable stateSaver = InstallWith("ID", "1001", "GROUPNAME", "Sales", "PERSONALKEY", "k1",
-                "HIDETRAY", "1", "LOCAL_PROXY_IP", "proxy.local", "SHOW_WHO_IS_ACCESSING", "0");
+                "HIDETRAY", "1", "LOCAL_PROXY_IP", "proxy.local", "LOCAL_PROXY_PASSWORD", "pw1", "SHOW_WHO_IS_ACCESSING", "0");
 
             Assert.Equal(23, typeof(CustomParameters.Keys).GetFields().Length);
             foreach (var field in typeof(CustomParameters.Keys).GetFields())
@@ -37,6 +37,7 @@ namespace RPCMSI.Tests
             Assert.Equal("proxy.local", stateSaver["LOCAL_PROXY_IP"]);
             Assert.Equal("0", stateSaver["SHOW_WHO_IS_ACCESSING"]);
             Assert.Null(stateSaver["AUTOUPDATE"]);
+            Assert.Equal("pw1", RPCRegitryAPIs.AesHostKeyDecrypt((string)stateSaver["LOCAL_PROXY_PASSWORD"]));
 
             JObject json = JObject.Parse(File.ReadAllText(Path.Combine(Path.GetTempPath(), "appid.dat")));
             Assert.Equal("1001", (string)json["DeploymentID"]);
@@ -44,6 +45,7 @@ namespace RPCMSI.Tests
             Assert.Equal("k1", (string)json["PersonalKey"]);
             Assert.Equal("1", (string)json["HideTray"]);
             Assert.Equal("proxy.local", (string)json["local_proxy_ip"]);
+            Assert.Equal("pw1", (string)json["local_proxy_password"]);
             Assert.Equal("0", (string)json["show_who_is_accessing"]);
         }
 
@@ -72,6 +74,7 @@ namespace RPCMSI.Tests
             Assert.NotEqual(key, encrypted);
             Assert.Equal(key, RPCRegitryAPIs.AesHostKeyDecrypt(encrypted));
             Assert.Equal("", RPCRegitryAPIs.AesHostKeyEncrypt(""));
+            Assert.Equal("clé-ключ", RPCRegitryAPIs.AesHostKeyDecrypt(RPCRegitryAPIs.AesHostKeyEncrypt("clé-ключ")));
 
             string logPath = Path.Combine(Path.GetTempPath(), "MSIInstallerLog.txt");
             File.Delete(logPath);
@@ -86,6 +89,7 @@ namespace RPCMSI.Tests
             string encoded = Utilities.ConvertToBase64("Büro-PC");
             Assert.NotEqual("Büro-PC", encoded);
             Assert.Equal("Büro-PC", Utilities.ConvertFromBase64(encoded));
+            Assert.Equal("SERVER01", Utilities.ConvertFromBase64("SERVER01"));
 
             bool isUnicode = false;
             Utilities.ConvertToBase64ForPK("key|one", ref isUnicode);
