@@ -9,8 +9,8 @@ namespace RPCMSI
     {
         public class Keys
         {
-            public const string MyCustomParameter = "ID";
-            public const string MyOtherCustomParameter = "GROUPNAME";
+            public const string DeploymentID = "ID";
+            public const string GroupName = "GROUPNAME";
             public const string PersonalKey = "PERSONALKEY";
             public const string AutoUpdate = "AUTOUPDATE";
             public const string HideTray = "HIDETRAY";
@@ -39,8 +39,8 @@ namespace RPCMSI
 
         public CustomParameters(InstallContext installContext)
         {
-            _myCustomParameter = installContext.Parameters["ID"];
-            _myOtherCustomParameter = installContext.Parameters["GROUPNAME"];
+            _deploymentID = installContext.Parameters["ID"];
+            _groupName = installContext.Parameters["GROUPNAME"];
             _personalKey = installContext.Parameters["PERSONALKEY"];
             _hideTray = installContext.Parameters["HIDETRAY"];
             _autoUpdate = installContext.Parameters["AUTOUPDATE"];
@@ -66,14 +66,14 @@ namespace RPCMSI
         }
         public CustomParameters(System.Collections.IDictionary savedState)
         {
-            if (savedState.Contains(Keys.MyCustomParameter))
+            if (savedState.Contains(Keys.DeploymentID))
             {
-                _myCustomParameter = (string)savedState[Keys.MyCustomParameter];
+                _deploymentID = (string)savedState[Keys.DeploymentID];
             }
 
-            if (savedState.Contains(Keys.MyOtherCustomParameter))
+            if (savedState.Contains(Keys.GroupName))
             {
-                _myOtherCustomParameter = (string)savedState[Keys.MyOtherCustomParameter];
+                _groupName = (string)savedState[Keys.GroupName];
             }
             if (savedState.Contains(Keys.PersonalKey))
             {
@@ -94,8 +94,8 @@ namespace RPCMSI
 
         }
 
-        private string _myCustomParameter;
-        private string _myOtherCustomParameter;
+        private string _deploymentID;
+        private string _groupName;
         private string _personalKey;
         private string _hideTray;
         private string _autoUpdate;
@@ -117,19 +117,19 @@ namespace RPCMSI
         private string _uninstall;
         private string _computername;
         private string _show_who_is_accessing;
-        public string MyCustomParameter
+        public string DeploymentID
         {
             get
             {
-                return _myCustomParameter;
+                return _deploymentID;
             }
         }
 
-        public string MyOtherCustomParameter
+        public string GroupName
         {
             get
             {
-                return _myOtherCustomParameter;
+                return _groupName;
             }
         }
 

@@ -38,22 +38,22 @@ namespace RPCMSI
         /// <param name="stateSaver"></param>
         private void SaveCustomParametersInStateSaverDictionary(IDictionary stateSaver, CustomParameters customParameters)
         {
-            if (stateSaver.Contains(CustomParameters.Keys.MyCustomParameter))
+            if (stateSaver.Contains(CustomParameters.Keys.DeploymentID))
             {
-                stateSaver[CustomParameters.Keys.MyCustomParameter] = customParameters.MyCustomParameter;
+                stateSaver[CustomParameters.Keys.DeploymentID] = customParameters.DeploymentID;
             }
             else
             {
-                stateSaver.Add(CustomParameters.Keys.MyCustomParameter, customParameters.MyCustomParameter);
+                stateSaver.Add(CustomParameters.Keys.DeploymentID, customParameters.DeploymentID);
             }
 
-            if (stateSaver.Contains(CustomParameters.Keys.MyOtherCustomParameter))
+            if (stateSaver.Contains(CustomParameters.Keys.GroupName))
             {
-                stateSaver[CustomParameters.Keys.MyOtherCustomParameter] = customParameters.MyOtherCustomParameter;
+                stateSaver[CustomParameters.Keys.GroupName] = customParameters.GroupName;
             }
             else
             {
-                stateSaver.Add(CustomParameters.Keys.MyOtherCustomParameter, customParameters.MyOtherCustomParameter);
+                stateSaver.Add(CustomParameters.Keys.GroupName, customParameters.GroupName);
             }
 
             if (stateSaver.Contains(CustomParameters.Keys.PersonalKey))
@@ -250,10 +250,10 @@ namespace RPCMSI
                 "\r\n" +
                 string.Format(
                     "The parameters that were recorded during install are:\r\n\r\n" +
-                    "\t" + CustomParameters.Keys.MyCustomParameter + " = {0}\r\n" +
-                    "\t" + CustomParameters.Keys.MyOtherCustomParameter + " = {1}",
-                    customParameters.MyCustomParameter,
-                    customParameters.MyOtherCustomParameter);
+                    "\t" + CustomParameters.Keys.DeploymentID + " = {0}\r\n" +
+                    "\t" + CustomParameters.Keys.GroupName + " = {1}",
+                    customParameters.DeploymentID,
+                    customParameters.GroupName);
             MSIInstallerLog.WriteLogFile("Uninstall [" + customParameters.Uninstall + "]");
             try
             {
@@ -267,8 +267,8 @@ namespace RPCMSI
 
                 var hostSetupDetails = new HostSetupDetails()
                 {
-                    DeploymentID = customParameters.MyCustomParameter,
-                    GroupName = customParameters.MyOtherCustomParameter,
+                    DeploymentID = customParameters.DeploymentID,
+                    GroupName = customParameters.GroupName,
                     PersonalKey = customParameters.PersonalKey,
                     HideTray = customParameters.HideTray,
                     AutoUpdate = customParameters.AutoUpdate,

@@ -57,8 +57,8 @@ namespace RPCMSI.Tests
 
             CustomParameters saved = new CustomParameters(stateSaver);
 
-            Assert.Equal("1001", saved.MyCustomParameter);
-            Assert.Equal("Sales", saved.MyOtherCustomParameter);
+            Assert.Equal("1001", saved.DeploymentID);
+            Assert.Equal("Sales", saved.GroupName);
             Assert.Equal("k1", saved.PersonalKey);
             Assert.Equal("1", saved.HideTray);
             Assert.Equal("0", saved.AutoUpdate);
