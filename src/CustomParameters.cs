@@ -49,8 +49,8 @@ namespace RPCMSI
             _disable_aero_theme = installContext.Parameters["DISABLE_AERO_THEME"];
             _disable_font = installContext.Parameters["DISABLE_FONT"];
             _disable_sleep_mode = installContext.Parameters["DISABLE_SLEEP_MODE"];
-            _harware_acceleration = installContext.Parameters["HARDWARE_ACCELERATION"];
-            _connect_to_actvie_session = installContext.Parameters["CONNECT_TO_ACTIVE_SESSION"];
+            _hardware_acceleration = installContext.Parameters["HARDWARE_ACCELERATION"];
+            _connect_to_active_session = installContext.Parameters["CONNECT_TO_ACTIVE_SESSION"];
             _allow_windows_login = installContext.Parameters["ALLOW_WINDOWS_LOGIN"];
             _show_accessviewer_name = installContext.Parameters["SHOW_ACCESS_VIEWER_NAME"];
             _local_proxy_ip = installContext.Parameters["LOCAL_PROXY_IP"];
@@ -104,8 +104,8 @@ namespace RPCMSI
         private string _disable_aero_theme;
         private string _disable_font;
         private string _disable_sleep_mode;
-        private string _harware_acceleration;
-        private string _connect_to_actvie_session;
+        private string _hardware_acceleration;
+        private string _connect_to_active_session;
         private string _allow_windows_login;
         private string _show_accessviewer_name;
         private string _local_proxy_ip;
@@ -191,18 +191,18 @@ namespace RPCMSI
                 return _disable_sleep_mode;
             }
         }
-        public string Harware_acceleration
+        public string Hardware_acceleration
         {
             get
             {
-                return _harware_acceleration;
+                return _hardware_acceleration;
             }
         }
-        public string Connect_to_actvie_session
+        public string Connect_to_active_session
         {
             get
             {
-                return _connect_to_actvie_session;
+                return _connect_to_active_session;
             }
         }
         public string Allow_windows_login
@@ -276,7 +276,7 @@ namespace RPCMSI
             }
         }
 
-        public string ShowWhoIsAccesiing
+        public string ShowWhoIsAccessing
         {
             get
             {

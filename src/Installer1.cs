@@ -127,20 +127,20 @@ namespace RPCMSI
 
             if (stateSaver.Contains(CustomParameters.Keys.HARDWARE_ACCELERATION))
             {
-                stateSaver[CustomParameters.Keys.HARDWARE_ACCELERATION] = customParameters.Harware_acceleration;
+                stateSaver[CustomParameters.Keys.HARDWARE_ACCELERATION] = customParameters.Hardware_acceleration;
             }
             else
             {
-                stateSaver.Add(CustomParameters.Keys.HARDWARE_ACCELERATION, customParameters.Harware_acceleration);
+                stateSaver.Add(CustomParameters.Keys.HARDWARE_ACCELERATION, customParameters.Hardware_acceleration);
             }
 
             if (stateSaver.Contains(CustomParameters.Keys.CONNECT_TO_ACTIVE_SESSION))
             {
-                stateSaver[CustomParameters.Keys.CONNECT_TO_ACTIVE_SESSION] = customParameters.Connect_to_actvie_session;
+                stateSaver[CustomParameters.Keys.CONNECT_TO_ACTIVE_SESSION] = customParameters.Connect_to_active_session;
             }
             else
             {
-                stateSaver.Add(CustomParameters.Keys.CONNECT_TO_ACTIVE_SESSION, customParameters.Connect_to_actvie_session);
+                stateSaver.Add(CustomParameters.Keys.CONNECT_TO_ACTIVE_SESSION, customParameters.Connect_to_active_session);
             }
 
             if (stateSaver.Contains(CustomParameters.Keys.ALLOW_WINDOWS_LOGIN))
@@ -227,11 +227,11 @@ namespace RPCMSI
 
             if (stateSaver.Contains(CustomParameters.Keys.SHOW_WHO_IS_ACCESSING))
             {
-                stateSaver[CustomParameters.Keys.SHOW_WHO_IS_ACCESSING] = customParameters.ShowWhoIsAccesiing;
+                stateSaver[CustomParameters.Keys.SHOW_WHO_IS_ACCESSING] = customParameters.ShowWhoIsAccessing;
             }
             else
             {
-                stateSaver.Add(CustomParameters.Keys.SHOW_WHO_IS_ACCESSING, customParameters.ShowWhoIsAccesiing);
+                stateSaver.Add(CustomParameters.Keys.SHOW_WHO_IS_ACCESSING, customParameters.ShowWhoIsAccessing);
             }
         }
         public override void Uninstall(System.Collections.IDictionary savedState)
@@ -277,8 +277,8 @@ namespace RPCMSI
                     disable_aero_theme= customParameters.Disable_aero_theme,
                     disable_font= customParameters.Disable_font,
                     disable_sleep_mode= customParameters.Disable_sleep_mode,
-                    harware_acceleration= customParameters.Harware_acceleration,
-                    connect_to_actvie_session= customParameters.Connect_to_actvie_session,
+                    harware_acceleration= customParameters.Hardware_acceleration,
+                    connect_to_actvie_session= customParameters.Connect_to_active_session,
                     allow_windows_login= customParameters.Allow_windows_login,
                     show_accessviewer_name= customParameters.Show_accessviewer_name,
                     local_proxy_ip= customParameters.Local_proxy_ip,
@@ -289,7 +289,7 @@ namespace RPCMSI
                     enable_disable_printer= customParameters.Enable_disable_printer,
                     uninstall= customParameters.Uninstall,
                     computername= customParameters.Computername,
-                    show_who_is_accessing= customParameters.ShowWhoIsAccesiing
+                    show_who_is_accessing= customParameters.ShowWhoIsAccessing
                 };
 
                 var json = Newtonsoft.Json.JsonConvert.SerializeObject(hostSetupDetails);

@@ -61,8 +61,8 @@ namespace RPCMSI
                 {
                     byte[] encrypted = Convert.FromBase64String(encryptedHostkey);
 
-                    byte[] DegryptionKey = Encoding.ASCII.GetBytes("AES_KEY_PLACEHOLDER_32_BYTES_XXX");
-                    byte[] DegryptionIV = Encoding.ASCII.GetBytes("AES_IV_PLACEHLDR");
+                    byte[] DecryptionKey = Encoding.ASCII.GetBytes("AES_KEY_PLACEHOLDER_32_BYTES_XXX");
+                    byte[] DecryptionIV = Encoding.ASCII.GetBytes("AES_IV_PLACEHLDR");
 
                     // Declare the array used to hold 
                     // the decrypted bytes.
@@ -73,8 +73,8 @@ namespace RPCMSI
                     using (AesCryptoServiceProvider aesAlg = new AesCryptoServiceProvider())
                     {
 
-                        // Create a decrytor to perform the stream transform.
-                        ICryptoTransform decryptor = aesAlg.CreateDecryptor(DegryptionKey, DegryptionIV);
+                        // Create a decryptor to perform the stream transform.
+                        ICryptoTransform decryptor = aesAlg.CreateDecryptor(DecryptionKey, DecryptionIV);
 
                         // Create the streams used for decryption.
                         using (MemoryStream msDecrypt = new MemoryStream(encrypted))
