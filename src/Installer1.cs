@@ -26,7 +26,7 @@ namespace RPCMSI
 
             SaveCustomParametersInStateSaverDictionary(stateSaver, customParameters);
 
-            PrintMessage("The application is being installed.", customParameters);
+            WriteHostSetupDetails(customParameters);
 
             base.Install(stateSaver);
 
@@ -242,18 +242,9 @@ namespace RPCMSI
         /// <summary>
         /// Writes the values of the custom properties of this installer to appid.dat in the temp folder.
         /// </summary>
-        /// <param name="message"></param>
         /// <param name="customParameters"></param>
-        private void PrintMessage(string message, CustomParameters customParameters)
+        private void WriteHostSetupDetails(CustomParameters customParameters)
         {
-            string report = message +
-                "\r\n" +
-                string.Format(
-                    "The parameters that were recorded during install are:\r\n\r\n" +
-                    "\t" + CustomParameters.Keys.DeploymentID + " = {0}\r\n" +
-                    "\t" + CustomParameters.Keys.GroupName + " = {1}",
-                    customParameters.DeploymentID,
-                    customParameters.GroupName);
             MSIInstallerLog.WriteLogFile("Uninstall [" + customParameters.Uninstall + "]");
             try
             {
@@ -297,7 +288,7 @@ namespace RPCMSI
 
             }
             catch (Exception ex){
-                MSIInstallerLog.WriteLogFile("Exception @ PrintMessage [" + ex.ToString() + "]");
+                MSIInstallerLog.WriteLogFile("Exception @ WriteHostSetupDetails [" + ex.ToString() + "]");
             }
 
         }
