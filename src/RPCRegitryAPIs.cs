@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
 
@@ -81,9 +80,8 @@ namespace RPCMSI
                         {
                             using (CryptoStream csDecrypt = new CryptoStream(msDecrypt, decryptor, CryptoStreamMode.Read))
                             {
-                                byte[] bytes = new Byte[encrypted.Length];
-                                csDecrypt.Read(bytes, 0, bytes.Length);
-                                decryptedB = bytes.ToArray();
+                                decryptedB = new Byte[encrypted.Length];
+                                csDecrypt.Read(decryptedB, 0, decryptedB.Length);
                             }
 
                         }
