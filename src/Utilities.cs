@@ -72,10 +72,7 @@ namespace RPCMSI
             {
                 isSpecialChar = true;
             }
-            Char[] specialChar = PK.ToCharArray();
-
-
-            foreach (char c in specialChar)
+            foreach (char c in PK)
             {
                 if (char.GetUnicodeCategory(c) == UnicodeCategory.OtherLetter || isSpecialChar || IsLetterWithDiacritics(c) || PK.Contains("|"))
                 {
@@ -99,10 +96,7 @@ namespace RPCMSI
             {
                 isSpecialChar = true;
             }
-            Char[] specialChar = hostDes.ToCharArray();
-
-
-            foreach (char c in specialChar)
+            foreach (char c in hostDes)
             {
                 if (char.GetUnicodeCategory(c) == UnicodeCategory.OtherLetter || isSpecialChar || IsLetterWithDiacritics(c))
                 {
@@ -120,39 +114,36 @@ namespace RPCMSI
 
         public static string ConvertFromBase64(string machineName)
         {
-            string encodedString = string.Empty;
+            string decodedString = string.Empty;
             try
             {
                 if (IsBase64Encoded(machineName))
                 {
-                    string encodeToDecode = machineName;
-
-                    encodeToDecode =  machineName.Trim().Replace(" ", "+");
-                        
+                    string encodeToDecode = machineName.Trim().Replace(" ", "+");
 
                     if (encodeToDecode.Length % 4 > 0)
                         encodeToDecode = encodeToDecode.PadRight(encodeToDecode.Length + 4 - encodeToDecode.Length % 4, '=');
 
                     byte[] bytes = Convert.FromBase64String(encodeToDecode);
 
-                    encodedString = Encoding.UTF8.GetString(bytes);
-                    if (encodedString == string.Empty || encodedString.Contains("\uEBB5") || encodedString.Contains("\uFFFD") || encodedString.Any(char.IsControl))
+                    decodedString = Encoding.UTF8.GetString(bytes);
+                    if (decodedString == string.Empty || decodedString.Contains("\uEBB5") || decodedString.Contains("\uFFFD") || decodedString.Any(char.IsControl))
                     {
-                        encodedString = System.Web.HttpUtility.UrlDecode(machineName);
+                        decodedString = System.Web.HttpUtility.UrlDecode(machineName);
                     }
 
                 }
                 else
                 {
-                    encodedString = machineName; 
+                    decodedString = machineName; 
                 }
 
             }
             catch (Exception ex)
             {
-                MSIInstallerLog.WriteLogFile("Error while converting from base64 to special character in CheckForBase64Encoding(). Error : " + ex?.Message);
+                MSIInstallerLog.WriteLogFile("Error while converting from base64 to special character in ConvertFromBase64(). Error : " + ex?.Message);
             }
-            return encodedString;
+            return decodedString;
         }
         static private bool IsBase64Encoded(string machineName)
         {
